@@ -59,6 +59,7 @@ namespace WpfAnalogClock
                  m_wndMainWindow.GetAppTitle(), MessageBoxButton.OK,
                  MessageBoxImage.Asterisk);
                     Application.Current.Shutdown();
+                    return;
                 }
                 else
                 {

@@ -527,6 +527,8 @@ namespace WpfAnalogClock
                 KeyDown             += OnKeyDown;
                 LocationChanged     += OnLocationChanged;
                 SizeChanged         += OnSizeChanged;
+                SizeChanged         += OnWindowSizeChanged;
+                LayoutUpdated       += OnLayoutUpdated;
                 Activated           += OnWindowActivated;
                 Deactivated         += OnWindowDeActivated;
                 Closing             += OnWindowClosing;
@@ -544,6 +546,8 @@ namespace WpfAnalogClock
                 KeyDown             -= OnKeyDown;
                 LocationChanged     -= OnLocationChanged;
                 SizeChanged         -= OnSizeChanged;
+                SizeChanged         -= OnWindowSizeChanged;
+                LayoutUpdated       -= OnLayoutUpdated;
                 Activated           -= OnWindowActivated;
                 Deactivated         -= OnWindowDeActivated;
                 Closing             -= OnWindowClosing;
