@@ -102,7 +102,7 @@ namespace WpfAnalogClock
         CAboutBox                            m_wndAboutBox                    = null;
 
         double                               m_dBorderThickness               = 0;
-        double                               m_dSaveDimension                 = 0;
+        double                               m_dSaveDimension                 = INITIAL_WINDOW_SIZE;
         double                               m_dCornerRadius                  = 0;
         double                               m_dSavedOpacity                  = 1.0;
         double                               m_dInitialWindowSideLength       = INITIAL_WINDOW_SIZE;
@@ -1186,9 +1186,10 @@ namespace WpfAnalogClock
             if (bSetRoundBorder)
             {
                 // The current radius is saved so that turning round border off returns to it.
-                // Calling this twice in a row with true overwrites the saved radius with the round
-                // value.
-                m_dSaveRadius = m_dCornerRadius;
+                if (m_dCornerRadius != Width / 2)
+                {
+                    m_dSaveRadius = m_dCornerRadius;
+                }
 
                 SetCornerRadius(Width/2);
             }
@@ -1409,9 +1410,11 @@ namespace WpfAnalogClock
             Left = m_lstMonDim[iSelectedMonitor].Left + (dDeltaH / 2);
 
 
-            // The width is saved before resizing so SetNormal can return to it. Maximizing twice
-            // in a row saves the maximized size.
-            m_dSaveDimension = Width;
+            // The width is saved before resizing so SetNormal can return to it.
+            if (Width != dMaxSize)
+            {
+                m_dSaveDimension = Width;
+            }
             Width            = dMaxSize;
             Height           = dMaxSize;
 
@@ -1915,7 +1918,7 @@ namespace WpfAnalogClock
 
             // The Translucent header is compared because glass may not be enabled. In that case
             // Transparent is checked instead, so exactly one mode is always checked.
-            if (((string)menu.Header).CompareTo(x_menuTranslucent.Header.ToString()) == 0 && !m_bEnableAeroGlass)
+            if (((string)menu.Header).CompareTo(x_menuTranslucent.Header.ToString()) == 0 && !m_bOkForGlass)
             {
                 x_menuTransparent.IsChecked = true;
             }
