@@ -131,7 +131,13 @@ namespace WpfAnalogClock
                             Activate(@"Wpf Analog Clock");
                         }
                     }
+                    thisProc.Dispose();
                 }
+                foreach (Process target in processes)
+                {
+                    target.Dispose();
+                }
+                currentProcess.Dispose();
                 if (!bOkToRun)
                 {
                     // With /m this copy still starts after raising the existing one.
@@ -180,7 +186,9 @@ namespace WpfAnalogClock
         {
             int iKeyValue = 0;
             // Only the 32-bit registry view is read. A missing key means false.
-            RegistryKey keysub = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32).OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\");
+            RegistryKey keybase = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
+            RegistryKey keysub = keybase.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\");
+            keybase.Close();
             if (keysub == null)
             {
                 return false;
@@ -192,6 +200,10 @@ namespace WpfAnalogClock
             } catch (Exception)
             {
                 return false;
+            }
+            finally
+            {
+                keysub.Close();
             }
             // Any Release of 378389 or more returns true, whichever check catches it. For example,
             // 379893 returns at the second check.

@@ -10,6 +10,8 @@ namespace WpfAnalogClock
         public CThemeNameBox(string strThemeName)
         {
             InitializeComponent();
+            m_strThemeName = strThemeName;
+            x_txbxThemeName.Text = strThemeName;
 
             ContentRendered += OnContentRendered;
         }
@@ -24,7 +26,7 @@ namespace WpfAnalogClock
         private void OnOK(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
-            // ThemeName is set only here, so after Cancel or closing the window it stays null.
+            // After Cancel or closing the window, ThemeName stays the name that was passed in.
             m_strThemeName = x_txbxThemeName.Text;
         }
 

@@ -899,7 +899,12 @@ namespace WpfAnalogClock
 
             var bitmap = new System.Drawing.Bitmap(ms);
  
-            return System.Drawing.Icon.FromHandle(bitmap.GetHicon());
+            // GetHicon makes a handle of its own, so the bitmap and its stream can go. The handle
+            // stays with the tray icon until the process ends.
+            System.Drawing.Icon icoTray = System.Drawing.Icon.FromHandle(bitmap.GetHicon());
+            bitmap.Dispose();
+            ms.Dispose();
+            return icoTray;
         }
 
 
@@ -2095,6 +2100,7 @@ namespace WpfAnalogClock
             if (key != null)
             {
                 key.SetValue(strValueName, value);
+                key.Close();
             }
         }
 
@@ -2113,6 +2119,7 @@ namespace WpfAnalogClock
                 return false;
             }
             object objValue = key.GetValue(strValueName);
+            key.Close();
             try
             {
                 return objValue.ToString().Length >0;
@@ -2147,7 +2154,12 @@ namespace WpfAnalogClock
                     {
                         return false;
                     }
+                    finally
+                    {
+                        key.Close();
+                    }
                 }
+                key.Close();
             }
             return false;
         }
@@ -2169,6 +2181,7 @@ namespace WpfAnalogClock
                 return "";
             }
             object objValue = key.GetValue(strValueName);
+            key.Close();
             try
             {
                 x_menuRestoreSettings.IsEnabled = true;
@@ -3409,6 +3422,7 @@ namespace WpfAnalogClock
                 return;
             }
             string[] strNames = key.GetSubKeyNames();    
+            key.Close();
             MenuItem itm;
             foreach (string strTheme in strNames)
             {
@@ -4933,10 +4947,10 @@ namespace WpfAnalogClock
         {
             if (x_menuSystemStart.IsChecked)
             {
-                // The Run entry is the executable path, plus "/l" followed directly by the active
-                // theme name. Quotes are added only when the name contains a space after its first
-                // character.
-                var sb = new System.Text.StringBuilder(Assembly.GetExecutingAssembly().Location);
+                // The Run entry is the quoted executable path, plus "/l" followed directly by the
+                // active theme name. Quotes are added to the name only when it contains a space after
+                // its first character.
+                var sb = new System.Text.StringBuilder("\"" + Assembly.GetExecutingAssembly().Location + "\"");
                 if (m_strActiveTheme.Length > 0)
                 {
                     Boolean bQuotesNeeded = (m_strActiveTheme.IndexOf(' ') > 0);
