@@ -15,11 +15,11 @@ namespace WpfAnalogClock
         {
             // Matching is by exact window title only, so whichever process owns a window with this
             // title gets raised.
-            IntPtr iph = Win32.FindWindow(null, title);
+            IntPtr ipHWnd = Win32.FindWindow(null, title);
 
             // Zero means no window has this title.
-            if (iph.ToInt32() > 0)
-                Win32.SetForegroundWindow(iph);
+            if (ipHWnd.ToInt32() > 0)
+                Win32.SetForegroundWindow(ipHWnd);
         }
 
         /// <summary>

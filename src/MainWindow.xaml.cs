@@ -174,7 +174,7 @@ namespace WpfAnalogClock
 
         bool                                 m_bSaveSettingsOnExit            = true;
         bool                                 m_bSaveSettings                  = true;
-        bool                                 m_bRestoreBackgrounOpacity       = true;
+        bool                                 m_bRestoreBackgroundOpacity      = true;
 
 
         SolidColorBrush                      m_scbOpaque                      = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
@@ -214,13 +214,13 @@ namespace WpfAnalogClock
             // menu item in SyncMenuItems.
             m_bOkForGlass &= m_bEnableAeroGlass;
 
-            var ndelay = new TimeSpan(0, 0, 0, 0, 300);
+            var tsDelay = new TimeSpan(0, 0, 0, 0, 300);
             // The storyboard is started in the past by the current time of day, so each hand opens
             // at the angle it would have reached had it run since midnight. At 15:00:00 the hour
             // animation is 15 h into a 12 h loop, 3 h into its second cycle, which is 90°; the
             // minute and second hands are at 0°. The extra 300 ms pushes the start further back by
             // that amount.
-            x_Storyboard.BeginTime = -DateTime.Now.TimeOfDay - ndelay;
+            x_Storyboard.BeginTime = -DateTime.Now.TimeOfDay - tsDelay;
 
 
             // Version data must be loaded before the tray icon is set up, because the balloon
@@ -283,7 +283,7 @@ namespace WpfAnalogClock
             m_iLastSecond = dtNow.Second;
             m_iLastDay = dtNow.Day;
 
-            // The timer fires every second. OnTimerClick still compares seconds, because ticks can
+            // The timer fires every second. OnTimerTick still compares seconds, because ticks can
             // drift or bunch up.
             SystemTimer.Interval = new TimeSpan(0, 0, 0, 1);
 
@@ -355,7 +355,7 @@ namespace WpfAnalogClock
 
 
             // The descending comparer sorts the hue menus from the highest key to the lowest.
-            SortedList<int, SColorMenuEntry> sortedArray = new SortedList<int, SColorMenuEntry>(new DescendingComparer<int>());
+            SortedList<int, SColorMenuEntry> sortedEntries = new SortedList<int, SColorMenuEntry>(new DescendingComparer<int>());
             foreach (PropertyInfo property in colorProperties)
             {
                 string colorName = property.Name;
@@ -396,27 +396,27 @@ namespace WpfAnalogClock
                 // Named brushes with equal HSB values would share a key. The key is bumped by one,
                 // up to 99 times, to find a free slot. If none is free, that colour is left out of
                 // the hue menus only.
-                if (sortedArray.ContainsKey(iHSI))
+                if (sortedEntries.ContainsKey(iHSI))
                 {
                     int iCount = 0;
-                    while (sortedArray.ContainsKey(iHSI) && (++iCount < 100))
+                    while (sortedEntries.ContainsKey(iHSI) && (++iCount < 100))
                     {
                         iHSI++;
                     }
                     if (iCount < 100)
                     {
-                        sortedArray.Add(iHSI, entry);
+                        sortedEntries.Add(iHSI, entry);
                     }
                 }
                 else
                 {
-                    sortedArray.Add(iHSI, entry);
+                    sortedEntries.Add(iHSI, entry);
                 }
             }
 
             // Every hue menu gets the same entries in the same order. The colour click handlers
             // rely on both families holding identical headers.
-            foreach (KeyValuePair<int, SColorMenuEntry> pair in sortedArray)
+            foreach (KeyValuePair<int, SColorMenuEntry> pair in sortedEntries)
             {
                 x_menuBorderColorHSI.Items.Add(LoadColorMenu(pair.Value.strShowName, pair.Value.strBrushName, slstrclFontColors, pair.Value.brush, EColorType.COLOR_BORDER));
                 x_menuBackgroundColorHSI.Items.Add(LoadColorMenu(pair.Value.strShowName, pair.Value.strBrushName, slstrclFontColors, pair.Value.brush, EColorType.COLOR_BACK));
@@ -532,7 +532,7 @@ namespace WpfAnalogClock
                 Activated           += OnWindowActivated;
                 Deactivated         += OnWindowDeActivated;
                 Closing             += OnWindowClosing;
-                SystemTimer.Tick    += OnTimerClick;
+                SystemTimer.Tick    += OnTimerTick;
 
                 Microsoft.Win32.SystemEvents.PowerModeChanged += OnPowerChange;
 
@@ -551,7 +551,7 @@ namespace WpfAnalogClock
                 Activated           -= OnWindowActivated;
                 Deactivated         -= OnWindowDeActivated;
                 Closing             -= OnWindowClosing;
-                SystemTimer.Tick    -= OnTimerClick;
+                SystemTimer.Tick    -= OnTimerTick;
 
                 Microsoft.Win32.SystemEvents.PowerModeChanged -= OnPowerChange;
 
@@ -909,11 +909,11 @@ namespace WpfAnalogClock
 
 
         /*
-         * Function            :  LaunchNewProcress
+         * Function            :  LaunchNewProcess
          *
          * Description         :  Launches a new process of this application.
          */
-        void LaunchNewProcress()
+        void LaunchNewProcess()
         {
             // A restart happens only when the daily restart is checked or an interval is set.
             // Otherwise the call does nothing, so callers may invoke it freely.
@@ -2042,7 +2042,7 @@ namespace WpfAnalogClock
          */ 
         void SetRestartIntervalMenuExclusive(MenuItem menu)
         {
-            ConsoleLog("SetClockOutlineOpacityMenuExclusive (" + menu.Name + ")");
+            ConsoleLog("SetRestartIntervalMenuExclusive (" + menu.Name + ")");
             int iCount = 0;
             iCount += x_menuEvery3Hours.IsChecked  ? 1 : 0;
             iCount += x_menuEvery4Hours.IsChecked  ? 1 : 0;
@@ -2061,8 +2061,8 @@ namespace WpfAnalogClock
 
             menu.IsChecked = true;
 
-            // The checked item is mapped to hours, and No Restart gives 0. OnTimerClick and
-            // LaunchNewProcress treat 0 as no scheduled restart.
+            // The checked item is mapped to hours, and No Restart gives 0. OnTimerTick and
+            // LaunchNewProcess treat 0 as no scheduled restart.
             if (x_menuEvery3Hours.IsChecked)
             {
                 m_iRestartInterval = 3;
@@ -2445,8 +2445,8 @@ namespace WpfAnalogClock
 
             x_elpsClockFaceOutline.Visibility = x_menuShowClockOutline.IsChecked ? Visibility.Visible : Visibility.Hidden;
 
-            string strShowToolTmp = LoadSetting(strRegPath, SHOW_TOOLTIP_STRING);
-            x_menuShowTooltip.IsChecked = strShowToolTmp != null && strShowToolTmp.Length > 0 && strShowToolTmp != "0" && (strShowToolTmp.ToLower() != "false");
+            string strShowTooltip = LoadSetting(strRegPath, SHOW_TOOLTIP_STRING);
+            x_menuShowTooltip.IsChecked = strShowTooltip != null && strShowTooltip.Length > 0 && strShowTooltip != "0" && (strShowTooltip.ToLower() != "false");
 
 
             string strSystemRestart = LoadSetting(strRegPath, RESTART_VALUE_STRING);
@@ -3697,7 +3697,7 @@ namespace WpfAnalogClock
                 Visibility = Visibility.Visible;
                 HideSystrayIcon();
 
-                LaunchNewProcress();
+                LaunchNewProcess();
             }
             m_bTrayBalloonActive = false;
         }
@@ -3735,7 +3735,7 @@ namespace WpfAnalogClock
             // settings, so nothing is lost if the machine never resumes.
             if (e.Mode == Microsoft.Win32.PowerModes.Resume)
             {
-                LaunchNewProcress();
+                LaunchNewProcess();
             }
             else if (e.Mode == Microsoft.Win32.PowerModes.Suspend)
             {
@@ -3894,11 +3894,11 @@ namespace WpfAnalogClock
 
 
         /*
-         * Function            : OnTimerClick
+         * Function            : OnTimerTick
          *
          * Description         :  Keeps the window on top and restarts the application when due.
          */
-        void OnTimerClick(object sender, EventArgs e)
+        void OnTimerTick(object sender, EventArgs e)
         {
             DateTime dtNow = DateTime.Now;
             // Work runs once per wall-clock second even if ticks arrive early or late.
@@ -3920,7 +3920,7 @@ namespace WpfAnalogClock
                 if (x_menuSystemRestart.IsChecked && (m_iLastDay != dtNow.Day))
                 {
                     m_iLastDay = dtNow.Day;
-                    LaunchNewProcress();
+                    LaunchNewProcess();
                     return;
                 }
 
@@ -3929,7 +3929,7 @@ namespace WpfAnalogClock
                 // a fresh instance does not restart itself again within that same minute.
                 if ((m_iRestartInterval > 0) && (dtNow.Minute == 0) && (dtNow.Hour != m_dtStartTime.Hour) && ((dtNow.Hour % m_iRestartInterval) == 0))
                 {
-                    LaunchNewProcress();
+                    LaunchNewProcess();
                 }
             }
         }
@@ -4122,28 +4122,28 @@ namespace WpfAnalogClock
 
         void OnMouseEnterPanel(object sender, MouseEventArgs e)
         {
-            ConsoleLog("OnMouseEnterPanel () " + m_dSavedOpacity + m_bRestoreBackgrounOpacity);
+            ConsoleLog("OnMouseEnterPanel () " + m_dSavedOpacity + m_bRestoreBackgroundOpacity);
             // Hover feedback applies only in transparent mode: the background rises to 50% and the
             // flag asks the leave handler to restore it.
             if (x_menuShowMouseOver.IsChecked && x_menuTransparent.IsChecked)
             {
                 ConsoleLog("  Setting background opacity to .5 from " + m_dSavedOpacity);
                 x_brdrMain.Background.Opacity = 0.5;
-                m_bRestoreBackgrounOpacity = true;
+                m_bRestoreBackgroundOpacity = true;
             }
         }
 
         void OnMouseLeavePanel(object sender, MouseEventArgs e)
         {
-            ConsoleLog("OnMouseLeavePanel () m_bRestoreBackgrounOpacity: " + m_bRestoreBackgrounOpacity);
+            ConsoleLog("OnMouseLeavePanel () m_bRestoreBackgroundOpacity: " + m_bRestoreBackgroundOpacity);
             // The saved opacity is restored only if the enter handler raised it. The flag is
             // cleared every time.
-            if (x_menuShowMouseOver.IsChecked && m_bRestoreBackgrounOpacity)
+            if (x_menuShowMouseOver.IsChecked && m_bRestoreBackgroundOpacity)
             {
                 ConsoleLog("  Restoring background opacity to " + m_dSavedOpacity);
                 x_brdrMain.Background.Opacity = m_dSavedOpacity;
             }
-            m_bRestoreBackgrounOpacity = false;
+            m_bRestoreBackgroundOpacity = false;
         }
 
 
@@ -4154,7 +4154,7 @@ namespace WpfAnalogClock
          */
         void OnWindowMouseDown(object sender, MouseButtonEventArgs e)
         {
-            ConsoleLog("OnWindowMouseDown () m_bRestoreBackgrounOpacity: " + m_bRestoreBackgrounOpacity);
+            ConsoleLog("OnWindowMouseDown () m_bRestoreBackgroundOpacity: " + m_bRestoreBackgroundOpacity);
             if (e.ChangedButton == MouseButton.Left && x_menuDraggable.IsChecked)
             {
                 m_bMouseButtonDown = true;
