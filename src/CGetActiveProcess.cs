@@ -21,7 +21,7 @@ namespace WpfAnalogClock
             // The return value is ignored, and pid stays as the call left it.
             GetWindowThreadProcessId(hwnd, out pid);
             Process p = Process.GetProcessById((int)pid);
-            return p.MainModule.FileName.ToString();
+            return p.MainModule.FileName;
         }
 
         public static bool IsScreenSaverRunning()

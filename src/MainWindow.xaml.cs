@@ -461,7 +461,7 @@ namespace WpfAnalogClock
             {
                 // Each channel of the text colour is inverted independently: a channel above 127
                 // becomes 0, otherwise 255. For example, Orange (255,165,0) gets text (0,0,255).
-                mi.Foreground = new SolidColorBrush(Color.FromArgb((byte)255, (byte)((c.R > 127) ? 0 : 255), (byte)((c.G > 127) ? 0 : 255), (byte)((c.B > 127) ? 0 : 255)));
+                mi.Foreground = new SolidColorBrush(Color.FromArgb(255, (byte)((c.R > 127) ? 0 : 255), (byte)((c.G > 127) ? 0 : 255), (byte)((c.B > 127) ? 0 : 255)));
             }
             // The colour type only chooses which click handler is attached. COLOR_UNDEFINED and
             // COLOR_FONT get no handler.
@@ -795,8 +795,8 @@ namespace WpfAnalogClock
             // Fixed black or white text for specific brush names whose backgrounds the automatic
             // rule in LoadColorMenu handles poorly. Keys must match Brushes property names
             // exactly.
-            SolidColorBrush scbBlack = new SolidColorBrush(Color.FromArgb((byte)255, (byte)0, (byte)0, (byte)0));
-            SolidColorBrush scbWhite = new SolidColorBrush(Color.FromArgb((byte)255, (byte)255, (byte)255, (byte)255));
+            SolidColorBrush scbBlack = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+            SolidColorBrush scbWhite = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
 
 
             SortedList<string, SolidColorBrush> slstrclFontColors = new SortedList<string, SolidColorBrush>();
@@ -1846,7 +1846,7 @@ namespace WpfAnalogClock
                     {
                         dwFlags = CNativeMethods.DWM_BB.DWM_BB_ENABLE | CNativeMethods.DWM_BB.DWM_BB_BLURREGION | CNativeMethods.DWM_BB.DWM_BB_TRANSITIONONMAXIMIZED,
                         bEnable = bUseGlass,
-                        hRgnBlur = (IntPtr)0,
+                        hRgnBlur = IntPtr.Zero,
                         bTransitionOnMaximized = true,
                     };
                     CNativeMethods.DwmEnableBlurBehindWindow(windowHandle, ref blurbehind);
@@ -2784,7 +2784,7 @@ namespace WpfAnalogClock
                 {
                     // The interval is parsed as Int16. Anything outside 3, 4, 6 and 12 ends up as
                     // No Restart through the chain below.
-                    m_iRestartInterval = (int)Convert.ToInt16(strRestartInterval);
+                    m_iRestartInterval = Convert.ToInt16(strRestartInterval);
                     bOk = true;
                 }
                 catch
@@ -3057,7 +3057,7 @@ namespace WpfAnalogClock
             Color c = scb.Color;
             // An opaque copy of the colour is kept. SetAppearance reassigns it as the background
             // after each mode change, so the chosen hue survives opacity changes.
-            m_scbOpaque = new SolidColorBrush(Color.FromArgb((byte)255, (byte)c.R, (byte)c.G, (byte)c.B));
+            m_scbOpaque = new SolidColorBrush(Color.FromArgb(255, c.R, c.G, c.B));
 
 
             string color = InsertSpaces(strBackgroundColor);
@@ -3714,9 +3714,6 @@ namespace WpfAnalogClock
             // the clock is not pushed behind the new foreground window.
             if (x_menuAlwaysOnTop.IsChecked)
             {
-                Window wndThis = (Window)sender;
-                wndThis.Topmost = true;
-
                 Topmost = true;
                 Activate();
             }
@@ -4439,7 +4436,7 @@ namespace WpfAnalogClock
                     Color c = scb.Color;
                     // The opaque copy is replaced along with the background, so SetAppearance
                     // reapplies the new hue at the current mode's opacity.
-                    m_scbOpaque = new SolidColorBrush(Color.FromArgb((byte)255, (byte)c.R, (byte)c.G, (byte)c.B));
+                    m_scbOpaque = new SolidColorBrush(Color.FromArgb(255, c.R, c.G, c.B));
                     SetAppearance();
                 }
             }
