@@ -119,19 +119,17 @@ namespace WpfAnalogClock
                 Process[] processes = Process.GetProcessesByName(strAppName);
                 if (processes.Length > 1)
                 {
-                    Process thisProc = Process.GetCurrentProcess();
                     foreach (Process target in processes)
                     {
                         // Every process other than this one and its parent counts as another copy
                         // and gets activated, so several copies each trigger an Activate call.
                         if (m_iParentId != target.Id &&
-                            thisProc.Id != target.Id)
+                            currentProcess.Id != target.Id)
                         {
                             bOkToRun = false; // therefore, another instance is running;
                             Activate(@"Wpf Analog Clock");
                         }
                     }
-                    thisProc.Dispose();
                 }
                 foreach (Process target in processes)
                 {

@@ -577,7 +577,7 @@ namespace WpfAnalogClock
                 Rectangle r = s.WorkingArea;
                 // The constructor takes top, left, height, width, in that order, and stores right
                 // and bottom as derived edges.
-                monDim = new CMonitorDimensions(r.Top, s.WorkingArea.Left, s.WorkingArea.Height, s.WorkingArea.Width);
+                monDim = new CMonitorDimensions(r.Top, r.Left, r.Height, r.Width);
                 m_lstMonDim.Add(monDim);
             }
         }
@@ -761,8 +761,7 @@ namespace WpfAnalogClock
             // taking the quoted argument. An attribute without a quoted argument yields an empty
             // string.
             Assembly thisExe = Assembly.GetExecutingAssembly();
-            IEnumerable<CustomAttributeData> aa = thisExe.CustomAttributes;
-            foreach (CustomAttributeData data in aa)
+            foreach (CustomAttributeData data in thisExe.CustomAttributes)
             {
                 string str = data.ToString();
                 if (str.IndexOf("AssemblyTitle") >= 0)
@@ -1761,11 +1760,6 @@ namespace WpfAnalogClock
          */
         void RepositionWindow(bool bManuallyMoved = false)
         {
-
-            double dSizeX = Width  / 2;
-            double dSizeY = Height / 2;
-            double dTestX = dSizeX + Left;
-            double dTestY = dSizeY + Top;
 
             double dRight = Left + Width;
             double dBottom = Top + Height;
@@ -3756,12 +3750,6 @@ namespace WpfAnalogClock
             int iSelectedMonitor = IdentifyMonitor();
             double dMonitorWidth = m_lstMonDim[iSelectedMonitor].Right - m_lstMonDim[iSelectedMonitor].Left;
             double dMonitorHeight = m_lstMonDim[iSelectedMonitor].Bottom - m_lstMonDim[iSelectedMonitor].Top;
-
-
-            double dDistanceTop     = (Top - m_lstMonDim[iSelectedMonitor].Top);
-            double dDistanceBottom  = (m_lstMonDim[iSelectedMonitor].Bottom - Top - Height);
-            double dDistanceLeft    = (Left - m_lstMonDim[iSelectedMonitor].Left);
-            double dDistanceRight   = (m_lstMonDim[iSelectedMonitor].Right - Left - Width);
 
 
             // The window is never allowed to exceed the shorter side of its monitor's working
