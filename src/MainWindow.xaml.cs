@@ -1825,10 +1825,6 @@ namespace WpfAnalogClock
                     var hwndSource = System.Windows.Interop.HwndSource.FromHwnd(windowHandle);
 
 
-                    System.Windows.Media.Matrix m = hwndSource.CompositionTarget.TransformToDevice;
-                    Vector DPIscalingFactor = m.Transform(new Vector(1, 1));
-
-
                     // Both the WPF background and the composition target background must be
                     // transparent for the blurred glass to show through.
                     Background = System.Windows.Media.Brushes.Transparent;
