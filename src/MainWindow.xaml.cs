@@ -377,9 +377,9 @@ namespace WpfAnalogClock
                 // A second copy of the entry goes into the hue-sorted list. The name-sorted menus
                 // above are filled directly in reflection order.
                 SColorMenuEntry entry = new SColorMenuEntry();
-                entry.strBrushName                = property.Name;
-                entry.strShowName                 = InsertSpaces(property.Name);
-                entry.brush                       = (SolidColorBrush)property.GetValue(null, null);
+                entry.strBrushName                = colorName;
+                entry.strShowName                 = showName;
+                entry.brush                       = brush;
                 Color c = entry.brush.Color;
                 // Alpha is forced to 255 because System.Drawing hue and saturation ignore
                 // transparency anyway. This keeps Transparent sortable.
@@ -4414,7 +4414,7 @@ namespace WpfAnalogClock
                     string clean = (string)subItm.Tag;
                     // The spaced header is stored, not the Tag. LoadStateSettings cleans it back
                     // into a brush name.
-                    m_strBackgroundColor = (string)subItm.Header;
+                    m_strBackgroundColor = header;
                     SolidColorBrush scb = (SolidColorBrush)System.ComponentModel.TypeDescriptor.GetConverter(typeof(System.Windows.Media.Brush)).ConvertFromInvariantString(clean);
                     x_brdrMain.Background = scb;
                     Color c = scb.Color;
